@@ -1,0 +1,25 @@
+using System;
+using Tobii.Cx.Client;
+using Tobii.Cx.HWConfigurationTool.Logging;
+using Tobii.Cx.HWConfigurationTool.Utils.LocalizedResources;
+
+namespace Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Wireless
+{
+	/// <summary>
+	/// Flips the WLAN radio on or off, after which HWCommand stores all settings.
+	/// </summary>
+	[Serializable]
+	public class ToggleWLanCommand : HWCommand
+	{
+		public override void ExecuteHWCommand()
+		{
+			CxApi.Instance.WLanRfEnabled = !CxApi.Instance.WLanRfEnabled;
+			
+		}
+
+		public override string Description
+		{
+			get { return GetTranslation("CommandDescription_ToogleWLan"); }
+		}
+	}
+}
