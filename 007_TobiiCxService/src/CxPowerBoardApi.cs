@@ -1336,7 +1336,7 @@ namespace Tobii.Cx.Service
             // Get bit wise status
             var lic = CxLicensingApi.LicensedHardware();
             
-            return lic;
+            return (HwModules)(lic & ~LicHardwareFlags.FloatingLicence);
         }
 
         public void SetFanControlTemperature(

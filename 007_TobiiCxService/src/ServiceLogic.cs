@@ -363,6 +363,10 @@ namespace Tobii.Cx.Service
                 // board itself.
                 _powerBoardProxy.Subscribe<PowerBoardEventArgs>(PowerBoardEvent.Button2LongPressed, _powerBoardProxy.OnWirelessRadioConnectionChanged);
                 _powerBoardProxy.Subscribe<PowerBoardEventArgs>(PowerBoardEvent.ButtonTripleClick, _powerBoardProxy.OnWirelessRadioConnectionChanged);
+                // The radios' answers keep the proxy's radio state, which flight mode saves and restores.
+                _powerBoardProxy.Subscribe<PowerBoardEventArgs>(PowerBoardEvent.BluetoothOnOffResponse, _powerBoardProxy.OnWirelessRadioConnectionChanged);
+                _powerBoardProxy.Subscribe<PowerBoardEventArgs>(PowerBoardEvent.WirelessLanStateResponse, _powerBoardProxy.OnWirelessRadioConnectionChanged);
+                _powerBoardProxy.Subscribe<PowerBoardEventArgs>(PowerBoardEvent.GpsOnOffResponse, _powerBoardProxy.OnWirelessRadioConnectionChanged);
 
                 // Every event kind is also forwarded to API clients, so those events have two
                 // handlers each.

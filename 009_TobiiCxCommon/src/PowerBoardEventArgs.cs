@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Tobii.Cx.Common.Events;
 
 namespace Tobii.Cx.Common
 {
@@ -7,9 +8,35 @@ namespace Tobii.Cx.Common
     /// An event from the power board. The board answers a command with the command's three
     /// letters, a comma and its values, then ",+" on success or ",-" when it refused
     /// ("TMP,31,35,+"); subclasses read the values between the command and the final sign.
-    /// Sent to the clients over WCF, so each subclass is a data contract.
+    /// Sent to the clients over WCF, so each subclass is a data contract, known to the base (the
+    /// known types of the callback operation do not reach the serializer on Mono).
     /// </summary>
     [DataContract]
+    [KnownType(typeof(EnabledEventArgs))]
+    [KnownType(typeof(LevelEventArgs))]
+    [KnownType(typeof(InfoMessageEventArgs))]
+    [KnownType(typeof(IntEventArgs))]
+    [KnownType(typeof(TextEventArgs))]
+    [KnownType(typeof(EmptyEventArgs))]
+    [KnownType(typeof(UnitTypeEventArgs))]
+    [KnownType(typeof(PowerSwitchRoutingEventArgs))]
+    [KnownType(typeof(ThermalManagementModeEventArgs))]
+    [KnownType(typeof(FanModeEventArgs))]
+    [KnownType(typeof(FanSpeedEventArgs))]
+    [KnownType(typeof(FanSlopeEventArgs))]
+    [KnownType(typeof(FanControlTemperatureEventArgs))]
+    [KnownType(typeof(TemperatureEventArgs))]
+    [KnownType(typeof(AudioChannelEventArgs))]
+    [KnownType(typeof(LcdModeEventArgs))]
+    [KnownType(typeof(LcdSuspendAllowedEventArgs))]
+    [KnownType(typeof(LcdBacklightLevelEventArgs))]
+    [KnownType(typeof(LcdBacklightLevelParametersEventArgs))]
+    [KnownType(typeof(RgbLedEventArgs))]
+    [KnownType(typeof(WLanRfEnabledEventArgs))]
+    [KnownType(typeof(ShutdownTemperatureLimitsEventArgs))]
+    [KnownType(typeof(LightSensorEventArgs))]
+    [KnownType(typeof(EEPromEventArgs))]
+    [KnownType(typeof(ExternalPowerEventArgs))]
     public class PowerBoardEventArgs : EventArgs
     {
         private static readonly string[] NoValues = new string[0];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using Tobii.Cx.Common;
 using Tobii.Cx.Service.PowerBoard.IO.Ports;
@@ -125,8 +126,20 @@ namespace Tobii.Cx.Service.PowerBoard
             : this(
                 new PowerBoardPort(
                     ComPortManager.CreatePort(
-                        new DefaultSerialPortProvider {ReadTimeout = 2000})))
+                        CreateSerialPortProvider())))
         { }
+
+        /// <summary>
+        /// The serial-port provider named by the setting SerialPortProvider, DefaultSerialPortProvider
+        /// when there is none.
+        /// </summary>
+        private static ISerialPortProvider CreateSerialPortProvider()
+        {
+            string typeName = ConfigurationManager.AppSettings["SerialPortProvider"] ?? typeof(DefaultSerialPortProvider).FullName;
+            var provider = (ISerialPortProvider) Activator.CreateInstance(Type.GetType(typeName, true));
+            provider.ReadTimeout = 2000;
+            return provider;
+        }
 
         /// <summary>
         /// The port is opened here and owned by this instance, which disposes it in CleanUp.

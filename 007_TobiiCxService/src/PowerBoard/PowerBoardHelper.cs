@@ -105,6 +105,10 @@ namespace Tobii.Cx.Service.PowerBoard
             CreateMapping(PowerBoardSetting.StandAsCover, "SAC", PowerBoardEvent.StandAsCover, typeof(EnabledEventArgs));
             CreateMapping(PowerBoardSetting.PowerTableCurrent, "PTC", PowerBoardEvent.PowerTableCurrent, typeof(IntEventArgs));
             CreateMapping(PowerBoardSetting.SetSupportName, "SSN", PowerBoardEvent.SetSupportName, typeof(TextEventArgs));
+            CreateMapping(PowerBoardSetting.HeadPhoneOutputEnabled, "HPO", PowerBoardEvent.HeadphoneOutput, typeof(EnabledEventArgs));
+            CreateMapping(PowerBoardSetting.AudioInverted, "AIN", PowerBoardEvent.AudioInversed, typeof(EnabledEventArgs));
+            CreateMapping(PowerBoardSetting.TouchEnabled, "TCH", PowerBoardEvent.TouchEnabled, typeof(EnabledEventArgs));
+            CreateMapping(PowerBoardSetting.ButtonBacklightOnLithium, "BBL", PowerBoardEvent.ButtonBacklightOnLithium, typeof(EnabledEventArgs));
 
             // Actions
             CreateMapping(PowerBoardAction.StoreSettings, "STO", PowerBoardEvent.StoreSettings, typeof(EmptyEventArgs));

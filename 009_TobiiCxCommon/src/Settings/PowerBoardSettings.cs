@@ -5,14 +5,15 @@ using System.Xml.Serialization;
 namespace Tobii.Cx.Common.Settings
 {
     /// <summary>
-    /// The service's own settings file, PowerBoardSettings.xml beside the service: the wireless
-    /// state that the board does not keep (flight mode, GSM, and the radios to restore when flight
-    /// mode ends).
+    /// The service's own settings file, PowerBoardSettings.xml beside the service (and its
+    /// configuration file): the wireless state that the board does not keep (flight mode, GSM, and
+    /// the radios to restore when flight mode ends).
     /// </summary>
     [Serializable]
     public class PowerBoardSettings
     {
-        private static readonly string FilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PowerBoardSettings.xml");
+        private static readonly string FilePath = Path.Combine(
+            Path.GetDirectoryName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile), "PowerBoardSettings.xml");
 
         public PowerBoardSettings()
         {

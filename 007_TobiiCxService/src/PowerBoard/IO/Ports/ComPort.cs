@@ -111,6 +111,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
 
             _port.ErrorReceived += OnSerialErrorReceived;
             _port.DataReceived += OnSerialDataReceived;
+            _port.PinChanged += OnSerialPinChanged;
         }
 
         public void Dispose()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Configuration;
 using System.IO.Ports;
 using System.Runtime.CompilerServices;
 
@@ -39,7 +40,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IComPort CreatePort(ISerialPortProvider provider)
         {
-            return CreatePort(provider, "COM1", 9600, Parity.None, 8, StopBits.One);
+            return CreatePort(provider, ConfigurationManager.AppSettings["SerialPortName"] ?? "COM1", 9600, Parity.None, 8, StopBits.One);
         }
 
         /// <summary>

@@ -38,16 +38,4 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         // events
         event EventHandler<PortCommandEventArgs> CommandCompleted;
     }
-
-    /// <summary>
-    /// Stored as a byte, which leaves room for at most eight flags.
-    /// </summary>
-    [Flags]
-    enum PortCommandError : byte
-    {
-        None = 0,
-        CommandFailed = (1 << 0),
-        ResponseFailed = (1 << 1),
-        UnknownResponse = (1 << 2),
-    }
 }

@@ -1,5 +1,6 @@
 namespace Tobii.Cx.Service.PowerBoard.IO.Ports
 {
+    [System.Flags]
     public enum PortCommandError : byte
     {
         /// <summary>
@@ -8,5 +9,8 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         None = 0x00,
         ErrorInTx = 0x01,
         NoResponse = 0x02,
+        CommandFailed = ErrorInTx,
+        ResponseFailed = NoResponse,
+        UnknownResponse = 0x04,
     }
 }
