@@ -33,8 +33,8 @@ namespace Tobii.Cx.Service.PowerBoard
 		/// including 0, means disallow. The same value goes back to the board when consent is
 		/// stored.
 		/// </summary>
-		internal const int MountedModeAllowValue = 0x044FFF;
-		private const int SpeakerOperationAllowValue = 0x05C8BA;
+		internal const int MountedModeAllowValue = 281983;
+		private const int SpeakerOperationAllowValue = 378458;
 
 		#endregion
 
