@@ -31,7 +31,7 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands
 
     #region Methods
 
-    public static ButtonSettings Deserialize(int maxAttempts)
+    public static ButtonSettings Deserialize(int maxAttempts = 3)
     {
       // A missing or unreadable file yields fresh defaults, so callers never get null.
       return (ButtonSettings)Settings.Deserialize(_settingsFilename, maxAttempts) ?? new ButtonSettings();

@@ -30,7 +30,7 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands
 
     #region Methods
 
-    public static SwitchSettings Deserialize(int maxAttempts)
+    public static SwitchSettings Deserialize(int maxAttempts = 3)
     {
       // A missing or unreadable file yields fresh defaults, so callers never get null.
       return (SwitchSettings)Settings.Deserialize(_settingsFilename, maxAttempts) ?? new SwitchSettings();

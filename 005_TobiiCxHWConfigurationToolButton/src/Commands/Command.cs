@@ -71,7 +71,7 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands
         {
             if (PlaySound)
             {
-                Sound.ActivateSound.Play();
+                Utils.Sound.ActivateSound.Play();
             }
         }
 
