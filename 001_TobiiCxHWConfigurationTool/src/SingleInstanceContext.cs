@@ -14,6 +14,7 @@ namespace Tobii.Cx.HWConfigurationTool
     /// </summary>
     internal abstract class SingleInstanceContext : WindowsFormsApplicationBase
     {
+        protected new class Log : Logging.Log { }	// Hides the inherited WindowsFormsApplicationBase.Log property.
         private ApplicationBase _application;	// Actual instance of the application.
 
         protected abstract ApplicationBase CreateApplicationInstance();

@@ -416,8 +416,8 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.CommandDialog
             {
                 HWConfigurationToolWindow.LoadLocalizedResources(Resources);
             }
-            _labelStartApplicationBrowseForApplication.Content = TextUtils.FormatBoldString(LocalizedResources.LocalizedResourceManager.GetTranslation("CommandPopup_StartApplicationBrowseForApplication"), true);
-            _labelStartApplicationBrowseForApplicationNoList.Content = TextUtils.FormatBoldString(LocalizedResources.LocalizedResourceManager.GetTranslation("CommandPopup_StartApplicationBrowseForApplicationNoList"), true);
+            _labelStartApplicationBrowseForApplication.Content = TextUtils.FormatBoldString(Utils.LocalizedResources.LocalizedResourceManager.GetTranslation("CommandPopup_StartApplicationBrowseForApplication"), true);
+            _labelStartApplicationBrowseForApplicationNoList.Content = TextUtils.FormatBoldString(Utils.LocalizedResources.LocalizedResourceManager.GetTranslation("CommandPopup_StartApplicationBrowseForApplicationNoList"), true);
         }
       
 
