@@ -156,9 +156,8 @@ namespace ButtonCommands.Tests
         [Fact]
         public void ARadioToggleReachesTheBoardWhenLicensed()
         {
-            var licensing = new CxLicensingApi();
-            licensing.StartTrial();
-            bool licensed = licensing.DeviceEnabled(LicHardwareFlags.Bluetooth);
+            // The service's tests start the trial; this one takes the licence as it finds it.
+            bool licensed = new CxLicensingApi().DeviceEnabled(LicHardwareFlags.Bluetooth);
             Board.SetValues("BLT", "0");
             CxApi.Instance.RefreshSetting(PowerBoardSetting.Bluetooth);
             Assert.True(WaitFor(() => !CxApi.Instance.BlueToothEnabled));
