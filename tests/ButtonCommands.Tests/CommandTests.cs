@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -12,8 +13,10 @@ using Tobii.Cx.HWConfigurationTool.ButtonCommands;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Applications;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Backlight;
+using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.EyeTracking;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Input;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Wireless;
+using Tobii.Cx.HWConfigurationTool.Utils.TecSDK;
 using Tobii.Cx.Service;
 using Xunit;
 using Board = PowerBoardStandIn.PowerBoardStandIn;
@@ -167,6 +170,29 @@ namespace ButtonCommands.Tests
             Assert.True(WaitFor(() => CxApi.Instance.BlueToothEnabled == licensed));
             Thread.Sleep(300);
             Assert.Equal(licensed ? "1" : "0", Board.ValuesOf("BLT")[0]);
+        }
+    }
+
+    /// <summary>
+    /// An eye-tracking command through the SDK loader, with both SDK stand-ins in the private cache
+    /// that the build prepares and MONO_GAC_PREFIX names.
+    /// </summary>
+    public class EyeTrackingCommandTests
+    {
+        [Fact]
+        public void TheLoaderTakesTheHighestSdkAndTheCommandPausesTracking()
+        {
+            var sdk = TecSdkHelper.TecSdk;
+            Assert.IsType<Tobii.Cx.TecSDK2Proxy.TecSdk>(sdk);
+            // The stand-in's state, read through the assembly that the proxy binds to.
+            var client = Assembly.Load(sdk.GetType().Assembly.GetReferencedAssemblies().Single(n => n.Name == "Tobii.TecSDK.Client"));
+            var mode = client.GetType("Tobii.TecSDK.Client.TecClient").GetProperty("InteractionMode");
+            Assert.Equal("Active", mode.GetValue(null).ToString());
+
+            new TogglePauseCommand().ExecuteCommand();
+
+            Assert.True(sdk.IsInitialized);
+            Assert.Equal("Passive", mode.GetValue(null).ToString());
         }
     }
 }

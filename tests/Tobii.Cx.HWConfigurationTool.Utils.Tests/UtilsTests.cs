@@ -93,9 +93,10 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.Tests
         }
 
         [Fact]
-        public void AnAssemblyNotInTheCacheIsNotFound()
+        public void AnAssemblyOutsideTheCacheIsNotFound()
         {
-            Assert.Throws<FileNotFoundException>(() => AssemblyCache.QueryAssemblyInfo("Tobii.TecSDK.Client"));
+            // Loadable from the program's folder, but not installed in the cache.
+            Assert.Throws<FileNotFoundException>(() => AssemblyCache.QueryAssemblyInfo("Tobii.Cx.Common"));
         }
     }
 }
