@@ -46,14 +46,21 @@ namespace Tobii.Cx.Common
         public int M;
     }
 
-    /// <summary>The board's LCD mode number; the parts name no mode.</summary>
+    /// <summary>The LCD mode, the value of the board's LCP command: the panel off or on.</summary>
     public enum LcdMode
     {
+        Off = 0,
+        On = 1
     }
 
-    /// <summary>The board's fan mode number; the parts name no mode.</summary>
+    /// <summary>
+    /// The fan mode, the value of the board's FAN command: run by the board's fan control
+    /// temperatures and slope, or always on.
+    /// </summary>
     public enum FanMode
     {
+        Automatic = 0,
+        On = 1
     }
 
     /// <summary>Which hardware switch powers the unit up or down.</summary>

@@ -45,6 +45,17 @@ namespace TobiiCxService.Tests
         }
 
         [Fact]
+        public void TheFanModeCrossesTheApiToTheBoard()
+        {
+            var client = EventSink.Open<IPowerBoardClient>(new EventSink(), 8741, "CxPowerBoardApi");
+
+            client.SetFanMode(FanMode.On);
+            Assert.True(RunningService.WaitFor(() => Value("FAN") == "1"));
+            client.SetFanMode(FanMode.Automatic);
+            Assert.True(RunningService.WaitFor(() => Value("FAN") == "0"));
+        }
+
+        [Fact]
         public void LicenceRulesGovernTheRadios()
         {
             var licensing = new CxLicensingApi();
@@ -126,7 +137,7 @@ namespace TobiiCxService.Tests
             var client = EventSink.Open<IUtilityClient>(sink, 8743, "CxUtilityApi");
             client.Subscribe();
 
-            Assert.Equal(typeof(CxUtilityApi).Assembly.GetName().Version.ToString(), client.ServerVersion());
+            Assert.Equal(Tobii.Internal.BuildInfo.VersionInfo.BuildName, client.ServerVersion());
             client.AddSessionStayAliveApplication("InputListener", "/opt/InputListener.exe");
 
             Assert.Equal("/opt/InputListener.exe", ServiceLogic.SessionStayAliveApplications["InputListener"]);

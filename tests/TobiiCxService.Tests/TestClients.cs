@@ -17,6 +17,9 @@ namespace TobiiCxService.Tests
 
         [OperationContract]
         void SetAudioChannel(AudioChannel channel);
+
+        [OperationContract]
+        void SetFanMode(FanMode mode);
     }
 
     public interface IPowerBoardEvents

@@ -1,4 +1,8 @@
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using Tobii.Internal.BuildInfo;
+
+[assembly: AssemblyVersion(VersionInfo.BuildName)]
 
 // The tests drive the service in-process (ServiceLogic.Stop) and check its internal rules.
 [assembly: InternalsVisibleTo("TobiiCxService.Tests")]
