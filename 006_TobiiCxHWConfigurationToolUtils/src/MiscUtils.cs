@@ -10,7 +10,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils
     public static class MiscUtils
     {
         /// <summary>
-        /// The safety choices are machine-wide, kept under HKLM so that they hold for every user.
+        /// The safety choices are the current user's, kept under HKCU, which a standard user can write.
         /// </summary>
         private const string SettingsRegistrySubKey = @"SOFTWARE\Tobii\C-Series\Hardware Options";
         private const string SafetyShowPageOnStartupValueName = "SafetyShowPageOnStartup";
@@ -51,7 +51,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils
             var result = defaultValue;
             try
             {
-                using (var reg = new RegistryHelper(RegistryHive.LocalMachine, SettingsRegistrySubKey))
+                using (var reg = new RegistryHelper(RegistryHive.CurrentUser, SettingsRegistrySubKey))
                 {
                     bool value;
                     if (Boolean.TryParse(reg.ReadKey(valueName), out value))
@@ -71,7 +71,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils
         {
             try
             {
-                using (var reg = new RegistryHelper(RegistryHive.LocalMachine, SettingsRegistrySubKey))
+                using (var reg = new RegistryHelper(RegistryHive.CurrentUser, SettingsRegistrySubKey))
                 {
                     reg.WriteKey(valueName, value);
                 }

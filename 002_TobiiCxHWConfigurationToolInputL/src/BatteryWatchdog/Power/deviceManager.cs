@@ -198,8 +198,9 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
         {
             IntPtr batterDeviceHandle = GetBatteryHandle(devicePath);
             uint batteryTag = 0;
+            uint waitTime = 0;
             uint dataLength;
-            Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_TAG, IntPtr.Zero, (uint)IntPtr.Size, ref batteryTag, (uint)Marshal.SizeOf(batteryTag), out dataLength, IntPtr.Zero);
+            Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_TAG, ref waitTime, (uint)Marshal.SizeOf(waitTime), ref batteryTag, (uint)Marshal.SizeOf(batteryTag), out dataLength, IntPtr.Zero);
             Kernel.CloseHandle(batterDeviceHandle);
 
             return batteryTag;

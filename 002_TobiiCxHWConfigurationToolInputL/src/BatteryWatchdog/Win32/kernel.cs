@@ -86,6 +86,9 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Win32
         public static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, IntPtr lpInBuffer, uint nInBufferSize, ref uint lpOutBuffer, uint nOutBufferSize, out uint lpBytesReturned, IntPtr lpOverlapped);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
+        public static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, ref uint lpInBuffer, uint nInBufferSize, ref uint lpOutBuffer, uint nOutBufferSize, out uint lpBytesReturned, IntPtr lpOverlapped);
+
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         public static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, ref SetupApi.BATTERY_QUERY_INFORMATION batteryQueryInfo, uint nInBufferSize, ref SetupApi.BATTERY_INFORMATION batteryInfo, uint nOutBufferSize, out uint lpBytesReturned, IntPtr lpOverlapped);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
@@ -133,12 +136,12 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Win32
         /// <summary>
         /// IOCTLs
         /// </summary>
-        public const uint IOCTL_BATTERY_QUERY_TAG = 0x290040u;
-        public const uint IOCTL_BATTERY_QUERY_INFORMATION = 0x290044u;
+        public const uint IOCTL_BATTERY_QUERY_TAG = 0x294040u;
+        public const uint IOCTL_BATTERY_QUERY_INFORMATION = 0x294044u;
         /// <summary>
         /// The status query takes a BATTERY_WAIT_STATUS as its input, not a
         /// BATTERY_QUERY_INFORMATION.
         /// </summary>
-        public const uint IOCTL_BATTERY_QUERY_STATUS = 0x29004Cu;
+        public const uint IOCTL_BATTERY_QUERY_STATUS = 0x29404Cu;
     }
 }

@@ -119,6 +119,7 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.CommandDialog
                     }
                 }
                 NotifyPropertyChanged("RecentApplications");
+                NotifyPropertyChanged("RecentApplicationListHasItem");
             }
         }
 
