@@ -33,6 +33,9 @@ namespace HWConfigurationTool.Tests
 
         public RunningService()
         {
+            // Built before the service's threads start: Mono's channel factories read the types of
+            // every loaded assembly and fail on a serializer assembly still being emitted.
+            new System.Xml.Serialization.XmlSerializer(typeof(Tobii.Cx.Common.Settings.PowerBoardSettings));
             _worker = new Thread(_logic.ServiceWorkerMethod) { IsBackground = true };
             _worker.Start();
             Assert.True(PageModelTests.WaitFor(() => ServiceLogic.PowerBoardProxy != null && ServiceLogic.SafetySettings != null));
