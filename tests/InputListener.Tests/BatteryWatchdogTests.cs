@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog;
 using Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power;
 using Xunit;
@@ -91,6 +92,37 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.Tests
             }
 
             Assert.Empty(faults);
+        }
+    }
+
+    public class BatteryMonitorManagerTests
+    {
+        private sealed class CountingPowerSupply : IPowerSupplyStatusProvider
+        {
+            public int Reads;
+
+            public PowerSupplyStatus PowerSupplyStatus
+            {
+                get { Interlocked.Increment(ref Reads); return PowerSupplyStatus.Online; }
+            }
+        }
+
+        /// <summary>Each poll reads the mains state; a cancel stops the polling.</summary>
+        [Fact]
+        public void StartedMonitoringPollsUntilCancelled()
+        {
+            var supply = new CountingPowerSupply();
+            var manager = new BatteryMonitorManager(TimeSpan.FromMilliseconds(20), TimeSpan.FromMilliseconds(100)) { PowerSupplyStatusProvider = supply };
+
+            manager.Start();
+            bool polled = SpinWait.SpinUntil(() => supply.Reads >= 4, 5000);
+            manager.CancelAsync();
+
+            Assert.True(polled, "the worker did not poll");
+            Thread.Sleep(200);
+            int reads = supply.Reads;
+            Thread.Sleep(200);
+            Assert.Equal(reads, supply.Reads);
         }
     }
 

@@ -25,13 +25,16 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
         {
             var isAnyBatteryFaulted = false;
 
+            // The references are updated for every battery first, so each battery is compared
+            // with the least charged of them all.
+            foreach (BatteryDevice battery in BatteryUsage.Keys)
+            {
+                IsMinOrMaxCharged(battery);
+            }
+
             foreach (BatteryDevice battery in BatteryUsage.Keys)
             {
                 BatteryUsageHistory history = BatteryUsage[battery];
-
-                // The reference is updated per battery inside the loop, so a battery is compared
-                // only with those visited before it and itself.
-                IsMinOrMaxCharged(battery);
 
                 if (history.HasValidReferenceCapacity)
                 {

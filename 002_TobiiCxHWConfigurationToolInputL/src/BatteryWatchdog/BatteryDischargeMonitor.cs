@@ -25,11 +25,16 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
         {
             var isAnyBatteryFaulted = false;
 
+            // The references are updated for every battery first, so each battery is compared
+            // with the most charged of them all.
+            foreach (BatteryDevice battery in BatteryUsage.Keys)
+            {
+                IsMinOrMaxCharged(battery);
+            }
+
             foreach (BatteryDevice battery in BatteryUsage.Keys)
             {
                 BatteryUsageHistory history = BatteryUsage[battery];
-
-                IsMinOrMaxCharged(battery);
 
                 if (history.HasValidReferenceCapacity)
                 {

@@ -116,8 +116,8 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
         }
 
         /// <summary>
-        /// The pulse is only seen by a worker already waiting; a Resume that comes before the
-        /// worker reaches the wait leaves it waiting.
+        /// The flag is cleared under the lock before the pulse, so a worker that has not reached
+        /// its wait yet sees it cleared and does not wait.
         /// </summary>
         public void Resume()
         {
@@ -127,9 +127,9 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
             {
                 lock (_locker)
                 {
+                    _paused = false;
                     Monitor.Pulse(_locker);
                 }
-                _paused = false;
             }
         }
 
@@ -201,7 +201,10 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
                     {
                         lock (_locker)
                         {
-                            Monitor.Wait(_locker);
+                            while (_paused)
+                            {
+                                Monitor.Wait(_locker);
+                            }
                             ResetMonitor();
                         }
                     }
@@ -243,10 +246,9 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
                     WorkerReportsProgress = false
                 };
                 _worker.DoWork += WorkerOnDoWork;
+                UpdateMonitorMode();
                 _worker.RunWorkerAsync();
             }
-
-            UpdateMonitorMode();
         }
 
         private void ThrowIfNotInitialized()

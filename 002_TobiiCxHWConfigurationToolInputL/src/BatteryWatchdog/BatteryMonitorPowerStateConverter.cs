@@ -5,8 +5,9 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
     public static class BatteryMonitorPowerStateConverter
     {
         /// <summary>
-        /// Shared static field: calls from two threads at once can overwrite each other's input.
+        /// One per thread, so calls from two threads at once do not overwrite each other's input.
         /// </summary>
+        [System.ThreadStatic]
         private static BatteryPowerState _batteryPowerStateToConvert;
 
         public static BatteryMonitorPowerState Convert(BatteryPowerState batteryPowerState)

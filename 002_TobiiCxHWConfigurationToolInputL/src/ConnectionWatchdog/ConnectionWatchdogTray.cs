@@ -29,6 +29,11 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.ConnectionWatchdog
         NotifierWindow _notifierWindow;
 
         /// <summary>
+        /// Held for a whole power cycle, so a second restart waits for the first to finish.
+        /// </summary>
+        private static readonly object RestartLock = new object();
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public ConnectionWatchdogTray()
@@ -43,8 +48,8 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.ConnectionWatchdog
         /// </summary>
         public void PerformEyeTrackerRestart()
         {
-            // A request can come in while a previous power cycle is still running; nothing here
-            // serialises the two.
+            // A request can come in while a previous power cycle is still running; the second
+            // cycle waits for the first.
             Log.Debug("Eye tracker restart request received, attempt restart");
             if (IsEyeTrackerRestartAllowed)
             {
@@ -52,7 +57,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.ConnectionWatchdog
                 // The power cycle sleeps 1.5 seconds, so it runs on a pool thread to keep the UI
                 // thread free. The notice is shown first, on the calling thread.
                 ThreadPool.QueueUserWorkItem(
-                   o => RestartEyeTracker());
+                   o => { lock (RestartLock) { RestartEyeTracker(); } });
             }
             else
             {

@@ -50,7 +50,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
                             // cbSize must hold the size of the fixed header the API expects for
                             // the process bitness, not the size of the whole managed struct, or
                             // the call is rejected.
-                            var deviceInterfaceDetailData = new SetupApi.SP_DEVICE_INTERFACE_DETAIL_DATA { cbSize = (uint)(Environment.Is64BitOperatingSystem ? 8 : 6) };
+                            var deviceInterfaceDetailData = new SetupApi.SP_DEVICE_INTERFACE_DETAIL_DATA { cbSize = (uint)(Environment.Is64BitProcess ? 8 : 6) };
                             if (SetupApi.SetupDiGetDeviceInterfaceDetail(deviceList, ref deviceInterfaceData, ref deviceInterfaceDetailData, requiredLength, out requiredLength, IntPtr.Zero))
                             {
                                 string devicePath = deviceInterfaceDetailData.DevicePath;
