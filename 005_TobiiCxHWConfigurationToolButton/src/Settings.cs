@@ -3,8 +3,6 @@ using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
-using System.Windows;
-using System.Windows.Threading;
 using System.Xml.Serialization;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Applications;
@@ -152,7 +150,7 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands
     }
 
     /// <summary>
-    /// Matches the private Deserialize overload so a retry can be queued on the dispatcher.
+    /// Matches the private Deserialize overload.
     /// </summary>
     protected delegate Settings DeserializeDelegate(string settingsFilename, int attempt, int maxAttempts);
 
@@ -162,8 +160,8 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands
     }
 
     /// <summary>
-    /// attempt counts from 1. Returns null when the file is missing or this attempt fails; a queued
-    /// retry's result is not returned to the caller.
+    /// attempt counts from 1. Returns null when the file is missing or every attempt fails; a
+    /// retry's result is returned to the caller.
     /// </summary>
     private static Settings Deserialize(string settingsFilename, int attempt, int maxAttempts)
     {
@@ -201,12 +199,11 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands
           {}
           Log.ErrorFormat(ex, "Unable to deserialize settings file ({0}), attempt {1} of {2}, contents:{3}{4}", path, attempt, maxAttempts, Environment.NewLine, fileContents);
 
-          // With maxAttempts of 3 there are at most two further attempts, each queued on the WPF
-          // dispatcher, so this needs Application.Current to be set.
+          // With maxAttempts of 3 there are at most two further attempts, made at once on this
+          // thread.
           if (attempt < maxAttempts)
           {
-            Dispatcher dispatcher = Application.Current.Dispatcher;
-            dispatcher.BeginInvoke(new DeserializeDelegate(Deserialize), settingsFilename, attempt + 1, maxAttempts);
+            deserializedData = Deserialize(settingsFilename, attempt + 1, maxAttempts);
           }
         }
       }

@@ -84,6 +84,46 @@ namespace ButtonCommands.Tests
         }
 
         [Fact]
+        public void EveryLetterAndDigitKeyIsOffered()
+        {
+            var offered = Keystroke.AllKeystrokes.Select(k => k.Key).ToList();
+            for (Keys key = Keys.A; key <= Keys.Z; key++)
+            {
+                Assert.Contains(key, offered);
+            }
+            for (Keys key = Keys.D0; key <= Keys.D9; key++)
+            {
+                Assert.Contains(key, offered);
+            }
+        }
+
+        /// <summary>A file caught half written by another program's save is read on a later attempt.</summary>
+        [Fact]
+        public void AHalfWrittenFileIsReadOnALaterAttempt()
+        {
+            string path = Path.Combine(Settings.SettingsFilenamePath, RecentApplicationsSettings.SettingsFilename);
+            File.WriteAllText(path, "<?xml version=\"1.0\"?><Settings");
+            var writer = new Thread(() =>
+            {
+                Thread.Sleep(200);
+                using (var file = File.Create(path))
+                {
+                    new XmlSerializer(typeof(Settings)).Serialize(file, new RecentApplicationsSettings { MaxNumberRecentApplications = 7 });
+                }
+            });
+            writer.Start();
+            try
+            {
+                Assert.Equal(7, RecentApplicationsSettings.Deserialize(3).MaxNumberRecentApplications);
+            }
+            finally
+            {
+                writer.Join();
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void AUniqueListAddsEachItemOnce()
         {
             var list = new UniqueList<string> { "x", "y" };

@@ -74,6 +74,8 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Applications {
                 }
             } catch (Exception e) {
                 Log.Info("Failed to set forground window.", e);
+            } finally {
+                p.Dispose();
             }
         }
 

@@ -126,6 +126,7 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Input
                         new Keystroke(Keys.T),
                         new Keystroke(Keys.U),
                         new Keystroke(Keys.V),
+                        new Keystroke(Keys.W),
                         new Keystroke(Keys.X),
                         new Keystroke(Keys.Y),
                         new Keystroke(Keys.Z),

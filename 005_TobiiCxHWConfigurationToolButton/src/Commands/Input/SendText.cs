@@ -38,7 +38,7 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands.Commands.Input
         /// </summary>
         private static string EscapeText(string text)
         {
-            return Regex.Replace(text, "(?<char>[\\(\\)\\{\\}\\[\\]\\+\\^\\%])", "{${char}}");
+            return Regex.Replace(text, "(?<char>[\\(\\)\\{\\}\\[\\]\\+\\^\\%\\~])", "{${char}}");
         }
 
         public override string Description
