@@ -549,6 +549,12 @@ namespace Tobii.Cx.Service
         /// <param name="enabled">Enabled state of flight mode</param>
         public void SetFlightModeEnabled(bool enabled)
         {
+            if (_proxy == null)
+            {
+                Log.Error("SetFlightModeEnabled: No PowerboardProxy (null)");
+                return;
+            }
+
             // Always listen to the flightmode request
             _proxy.FlightModeEnabled = enabled;
 
@@ -630,6 +636,12 @@ namespace Tobii.Cx.Service
         /// </summary>
         public void SetGsmEnabled(bool enabled, bool sentFromLicensingApi)
         {
+            if (_proxy == null)
+            {
+                Log.Error("SetGsmEnabled: No PowerboardProxy (null)");
+                return;
+            }
+
             // If flight mode is on - ensure disabled state.
             if ( _proxy.FlightModeEnabled ) 
             {

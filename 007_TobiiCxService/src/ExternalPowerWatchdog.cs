@@ -44,13 +44,12 @@ namespace Tobii.Cx.Service
                     Log.Warn("External power was off, attempting to restore auto mode.");
                     _powerBoardProxy.SetExternalPowerEnabled(2);
                     _powerBoardProxy.StoreSettings();
+                    _numberOfRetries++;
                 }
                 else if (_numberOfRetries > 0 && ((ExternalPowerEventArgs) args).Value == 2)
                 {
                     Log.Info("External power is now restored to auto mode.");
                 }
-
-                _numberOfRetries++;
             }
         }
     }

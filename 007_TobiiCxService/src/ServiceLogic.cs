@@ -593,6 +593,12 @@ namespace Tobii.Cx.Service
                             // dwProcessId is only meaningful when status is true.
                             Log.InfoFormat("Created {0} process ({1}) {2}.", app, processInformation.dwProcessId,
                                            status ? "success" : "failure");
+                            if (status)
+                            {
+                                Kernel32.CloseHandle(processInformation.hProcess);
+                                Kernel32.CloseHandle(processInformation.hThread);
+                            }
+                            Kernel32.CloseHandle(token);
                         }
                     }
                 }

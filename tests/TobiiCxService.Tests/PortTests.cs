@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Text;
+using System.Threading;
 using Tobii.Cx.Service.PowerBoard.IO.Ports;
 using Xunit;
 
@@ -98,9 +99,31 @@ namespace TobiiCxService.Tests
             Assert.Equal(ComPortError.RxChecksum, port.GetLastError());
             Assert.Equal(1, port.LostMessageCount);
 
+            // 'A' + 'B' + 'C' + 'I' = 0x10F: the checksum keeps its two digits.
+            line.Receive("$ABCI0F;");
+            Assert.True(port.DataAvailable);
+            Assert.Equal("ABCI", port.Read());
+
             port.Open();
             port.Write("ABC");
-            Assert.Equal("$ABCC6;", line.Written.ToString());
+            port.Write("ABCI");
+            Assert.Equal("$ABCC6;$ABCI0F;", line.Written.ToString());
+        }
+
+        [Fact]
+        public void ADisposedQueueAnswersNullToEveryLaterRead()
+        {
+            var queue = new BlockingQueue();
+            queue.Enqueue("TMP,41,36,+");
+            queue.Dispose();
+
+            Assert.Equal("TMP,41,36,+", queue.Dequeue());
+            Assert.Null(queue.Dequeue());
+            object read = "unread";
+            var late = new Thread(() => read = queue.Dequeue()) { IsBackground = true };
+            late.Start();
+            Assert.True(late.Join(2000), "a read after the disposal blocks");
+            Assert.Null(read);
         }
 
         [Theory]

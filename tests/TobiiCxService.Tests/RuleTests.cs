@@ -4,6 +4,7 @@ using Tobii.Cx.Common;
 using Tobii.Cx.Common.Events;
 using Tobii.Cx.Service;
 using Tobii.Cx.Service.PowerBoard;
+using Tobii.Cx.Service.Temperature;
 using Xunit;
 
 namespace TobiiCxService.Tests
@@ -77,6 +78,9 @@ namespace TobiiCxService.Tests
             api.SetLcdBacklight(LcdBacklightLevel.Level3);
             api.RefreshSetting(PowerBoardSetting.Temperature);
             api.SetBlueToothEnabled(true);
+            api.SetFlightModeEnabled(true);
+            api.SetGsmEnabled(true);
+            new TemperatureMonitor(null);
         }
     }
 }

@@ -180,13 +180,22 @@ namespace TobiiCxService.Tests
             Board.SetValues("TMP", "41", "36");
         }
 
+        /// <summary>Readings with the power in auto mode use none of the watchdog's retries.</summary>
         [Fact]
         public void TheExternalPowerWatchdogRestoresAutoMode()
         {
+            var proxy = ServiceLogic.PowerBoardProxy;
+            int readings = 0;
+            proxy.Subscribe<PowerBoardEventArgs>(PowerBoardEvent.event_ExternalPower, (s, e) => Interlocked.Increment(ref readings));
+            Board.SetValues("EXT", "2");
+
+            new ExternalPowerWatchdog(proxy).Init();
+            proxy.RefreshSetting(PowerBoardSetting.setting_ExternalPower);
+            proxy.RefreshSetting(PowerBoardSetting.setting_ExternalPower);
+            Assert.True(RunningService.WaitFor(() => readings >= 3));
+
             Board.SetValues("EXT", "0");
-
-            new ExternalPowerWatchdog(ServiceLogic.PowerBoardProxy).Init();
-
+            proxy.RefreshSetting(PowerBoardSetting.setting_ExternalPower);
             Assert.True(RunningService.WaitFor(() => Value("EXT") == "2"));
         }
     }

@@ -168,7 +168,9 @@ namespace Tobii.Cx.Service.PowerBoard
 					{
 						result = Convert.ToBoolean(value);
 					}
+					currentUserKey.Close();
 				}
+				cSeriesKey.Close();
 			}
 			
 			return result;
@@ -215,7 +217,9 @@ namespace Tobii.Cx.Service.PowerBoard
 							currentUserKey.SetValue(MountedModeAllowValueNameDate, DateTime.Now);
 						}
 					}
+					currentUserKey.Close();
 				}
+				cSeriesKey.Close();
 			}
 		}
 
@@ -243,7 +247,9 @@ namespace Tobii.Cx.Service.PowerBoard
 					{
 						result = Convert.ToBoolean(value);
 					}
+					currentUserKey.Close();
 				}
+				cSeriesKey.Close();
 			}
 			
 			return result;
@@ -285,7 +291,9 @@ namespace Tobii.Cx.Service.PowerBoard
 							currentUserKey.SetValue(SpeakerOperationAllowDateValueName, DateTime.Now);
 						}	
 					}
+					currentUserKey.Close();
 				}
+				cSeriesKey.Close();
 			}
 		}
 
@@ -324,6 +332,7 @@ namespace Tobii.Cx.Service.PowerBoard
 			{
 				var query = new ManagementObjectSearcher( "select * from Win32_ComputerSystem" );
 				mo = query.Get();
+				query.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -352,9 +361,12 @@ namespace Tobii.Cx.Service.PowerBoard
 			catch (ManagementException ex)
 			{
 				Log.Error("Failed to get current logged on user, repairing corrupt WMI might solve this problem.", ex);
-				// Rethrown here, unlike the query failure above. On the timer thread, this reaches
-				// the thread pool without being handled.
-				throw;
+				// Like the query failure above, an empty name lets the timer callback retry later.
+				return String.Empty;
+			}
+			finally
+			{
+				mo.Dispose();
 			}
 			
 			return username;

@@ -61,6 +61,10 @@ namespace Tobii.Cx.Service.Temperature
 
         private void InitialRefreshSettings()
         {
+            if (_powerBoard == null)
+            {
+                return;
+            }
             _powerBoard.RefreshSetting(PowerBoardSetting.ShutdownTemperatureLimits);
             _powerBoard.RefreshSetting(PowerBoardSetting.ThermalManagementMode);
             _powerBoard.RefreshSetting(PowerBoardSetting.MountedModeAllow);

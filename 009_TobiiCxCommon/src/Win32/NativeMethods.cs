@@ -7,6 +7,9 @@ namespace Tobii.Cx.Win32
     {
         [DllImport("kernel32.dll")]
         public static extern int WTSGetActiveConsoleSessionId();
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr handle);
     }
 
     public static class WtsApi

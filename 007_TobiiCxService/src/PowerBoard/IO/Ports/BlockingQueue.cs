@@ -112,6 +112,8 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
 				// already taken by another consumer.
 				while (_queue.Count == 0)
 				{
+					if (_disposed)
+						return null;
 				    System.Threading.Monitor.Wait(_syncRoot);
 				}
 				return _queue.Dequeue();

@@ -644,7 +644,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
 
         /// <summary>
         /// Sum of bytes modulo 256, written as uppercase hex text. Example: "ABC" sums to 198 =
-        /// 0xC6, giving "C6". Values below 0x10 give one digit, leaving the second byte zero. With
+        /// 0xC6, giving "C6". Values below 0x10 get a leading zero, so 0x0A gives "0A". With
         /// checksum disabled this returns an empty array.
         /// </summary>
         private Byte[] CalculateChecksum(ref Byte[] data)
@@ -661,7 +661,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
                     value = value + data[i];
                 }
 
-                Byte[] tmp = Encoding.ASCII.GetBytes(((Byte)(value % 256)).ToString("X"));
+                Byte[] tmp = Encoding.ASCII.GetBytes(((Byte)(value % 256)).ToString("X2"));
                 Array.Copy(tmp, 0, chksum, 0, Math.Min(chksum.Length, tmp.Length));
             }
             return chksum;
