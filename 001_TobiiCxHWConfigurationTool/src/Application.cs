@@ -74,8 +74,10 @@ namespace Tobii.Cx.HWConfigurationTool
                     catch (Exception e)
                     {
                         // Errors on the first launch are logged and not rethrown, so OnStartup
-                        // does not show its error box for them.
+                        // does not show its error box for them; the process then ends, as no
+                        // main window may be left to close.
                         Log.Fatal("Unhandled exception", e);
+                        Shutdown();
                     }
                 }
             }

@@ -52,11 +52,18 @@ namespace Tobii.Cx.HWConfigurationTool
             LoadLocalizedResources(this.Resources);
             this.CxServiceStatusValidation();
             this.InitLoadProgressPages();
-            // If ConnectCxService throws, the exception stays with the delegate call and InitPages
-            // is never queued, so the loading pages remain.
+            // If ConnectCxService throws, the exception is logged and InitPages is still queued, so
+            // the loading pages are replaced.
             new Action(() =>
                            {
-                               this.ConnectCxService();
+                               try
+                               {
+                                   this.ConnectCxService();
+                               }
+                               catch (Exception e)
+                               {
+                                   Log.Error("Failed to connect to the service.", e);
+                               }
                                // InitPages creates WPF controls and reads window resources, so it
                                // must run on the UI thread. It is queued only after connecting
                                // returns.

@@ -11,6 +11,7 @@ using Tobii.Cx.Common.Licenses;
 using Tobii.Cx.HWConfigurationTool.ButtonCommands;
 using Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Audio;
 using Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Backlight;
+using Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.DeviceMode;
 using Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Licenses;
 using Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Safety;
 using Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Switches;
@@ -259,6 +260,22 @@ namespace HWConfigurationTool.Tests
             Assert.Equal(expected, licenses.GsmLicenseData);
             Assert.Equal(expected, licenses.GpsLicenseData);
             Assert.Equal(service.IsTrying(), LicensingApi.Instance.DeviceEnabled(LicHardwareFlags.Gps));
+        }
+
+        [Fact]
+        public void TheDeviceModePageAnnouncesEachNewTemperature()
+        {
+            var model = new DeviceModeModel();
+            var changed = new List<string>();
+            model.PropertyChanged += (s, e) => { lock (changed) changed.Add(e.PropertyName); };
+
+            Board.SetValues("TMP", "43", "51");
+            CxApi.Instance.RefreshSetting(PowerBoardSetting.Temperature);
+
+            Assert.True(WaitFor(() => { lock (changed) return changed.Contains("BoardTemperature") && changed.Contains("ChassisTemperature"); }));
+            Assert.Equal(43, model.BoardTemperature);
+            Assert.Equal(51, model.ChassisTemperature);
+            model.OnViewClosing();
         }
     }
 

@@ -48,6 +48,7 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.CommandDialog
             // The dialog listens to the shared CxApi instance, so the Wireless section can show or
             // hide when the connected unit changes.
             CxApi.Instance.PropertyChanged += CxApiPropertyChanged;
+            Closed += (sender, e) => CxApi.Instance.PropertyChanged -= CxApiPropertyChanged;
         }
 
         #endregion

@@ -93,6 +93,9 @@ namespace Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.DeviceMode
 
         internal override void OnViewClosing()
         {
+            // The page is gone with the window: its polling and its listening end here.
+            _updateBoardTemperatureTimer.Dispose();
+            CxApi.Instance.PropertyChanged -= CxApi_PropertyChanged;
             if (RevertSettings && _revertDeviceMode > -1)
             {
                 // Restores the mode directly, without the Portable store that the setter performs.
@@ -107,9 +110,13 @@ namespace Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.DeviceMode
                 NotifyPropertyChanged("DeviceModePortable");
                 NotifyPropertyChanged("DeviceModeMounted");
             }
-            else if (e.PropertyName == "MountedModeAllow")
+            else if (e.PropertyName == "MountedModeAllow" || e.PropertyName == "BoardTemperature")
             {
                 NotifyPropertyChanged(e.PropertyName);
+            }
+            else if (e.PropertyName == "ChassiTemperature")
+            {
+                NotifyPropertyChanged("ChassisTemperature");
             }
         }
 
