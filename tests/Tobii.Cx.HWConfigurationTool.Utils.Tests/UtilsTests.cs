@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -97,6 +98,42 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.Tests
         {
             // Loadable from the program's folder, but not installed in the cache.
             Assert.Throws<FileNotFoundException>(() => AssemblyCache.QueryAssemblyInfo("Tobii.Cx.Common"));
+        }
+
+        /// <summary>
+        /// With the SDK's core in the cache but not its client, the loader gives the dummy: both
+        /// proxies need the client. Run in a process of its own, whose cache holds the core alone.
+        /// </summary>
+        [Fact]
+        public void WithoutTheSdkClientTheLoaderGivesTheDummy()
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string core = Path.GetFullPath(Path.Combine(folder, "../../../../stubs/TecSdk1/Tobii.TecSDK.Core/bin/Debug/Tobii.TecSDK.Core.dll"));
+            string cache = Path.Combine(Path.GetTempPath(), "TecSdkCoreOnly" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Run("gacutil", "-i \"" + core + "\" -root \"" + Path.Combine(cache, "lib") + "\"", cache, folder);
+                string printed = Run("csharp", "-r:Tobii.Cx.HWConfigurationTool.Utils.dll -r:Tobii.Cx.TecSDK.Common.dll -e \"print(Tobii.Cx.HWConfigurationTool.Utils.TecSDK.TecSdkHelper.TecSdk)\"", cache, folder);
+
+                Assert.Equal("Tobii.Cx.TecSDK.Common.TecSdkDummy", printed.Trim());
+            }
+            finally
+            {
+                Directory.Delete(cache, true);
+            }
+        }
+
+        private static string Run(string program, string arguments, string cache, string folder)
+        {
+            var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = folder };
+            start.EnvironmentVariables["MONO_GAC_PREFIX"] = cache;
+            start.EnvironmentVariables["MONO_PATH"] = folder;
+            using (var process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
     }
 }

@@ -17,9 +17,10 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.Sound
         {
             // PlaySync blocks the calling thread until the sound has finished. If the resource is
             // missing, the call returns without playing anything.
-            using (var soundPlayer = SoundPlayer)
-                if (soundPlayer != null)
-                    soundPlayer.PlaySync();
+            // The player is cached for the next call, so it is not disposed here.
+            var soundPlayer = SoundPlayer;
+            if (soundPlayer != null)
+                soundPlayer.PlaySync();
         }
 
         private static SoundPlayer SoundPlayer

@@ -24,6 +24,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TecSDK
         private static string _clientAssemblyLocation;
         private static string _coreAssemblyLocation;
         private static string _commonAssemblyLocation;
+        private static ResolveEventHandler _assemblyResolver;
 
         public static ITecSdk TecSdk
         {
@@ -86,8 +87,10 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TecSDK
                     Assemblies.Add(CommonAssemblyName, commonAssembly);
                 }
 
-                // Register an assembly resolver so that the framework can cross-ref the assemblies
-                AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+                // Register an assembly resolver so that the framework can cross-ref the assemblies;
+                // the one an earlier load registered is removed first.
+                AppDomain.CurrentDomain.AssemblyResolve -= _assemblyResolver;
+                AppDomain.CurrentDomain.AssemblyResolve += _assemblyResolver = (s, e) =>
                 {
                     // e.Name is a full display name such as "Tobii.TecSDK.Core, Version=...,
                     // Culture=...". The part before the first comma is the simple name used as the
@@ -102,8 +105,8 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TecSDK
                     return null;
                 };
 
-                // Counts as loaded if at least one of the three assemblies was found.
-                IsSdkLoaded = Assemblies.Count > 0;
+                // Counts as loaded only when the client assembly was found: both proxies need it.
+                IsSdkLoaded = Assemblies.ContainsKey(ClientAssemblyName);
             }
             catch (Exception e)
             {

@@ -150,7 +150,8 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
             // handle twice.
             if (_hDevice != IntPtr.Zero)
             {
-                if (_touchKitInstalled)
+                // A handle opened before enumeration failed is closed too.
+                if (_proxy != null)
                     _proxy.CloseDevice(_hDevice);
                 _hDevice = IntPtr.Zero;
             }
