@@ -149,11 +149,6 @@ namespace Tobii.Cx.HWConfigurationTool.ButtonCommands
       return result;
     }
 
-    /// <summary>
-    /// Matches the private Deserialize overload.
-    /// </summary>
-    protected delegate Settings DeserializeDelegate(string settingsFilename, int attempt, int maxAttempts);
-
     public static Settings Deserialize(string settingsFilename, int maxAttempts)
     {
       return Deserialize(settingsFilename, 1, maxAttempts);
