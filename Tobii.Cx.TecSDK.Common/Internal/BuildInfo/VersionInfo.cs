@@ -23,48 +23,35 @@ namespace Tobii.Internal.BuildInfo
 		{
 			get
 			{
-				// Literals repeat Major, Minor and Release, giving "1.6.1"; editing those
-				// constants leaves this unchanged.
-				return string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}", new object[]
-				{
-					"1",
-					"6",
-					"1"
-				});
+				return string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}", Major, Minor, Release);
 			}
 		}
 		public static string AssemblyVersion
 		{
 			get
 			{
-				return VersionInfo.BuildNumber;
+				return BuildNumber;
 			}
 		}
 		public static string FullBuildNumber
 		{
 			get
 			{
-				return string.Format(CultureInfo.InvariantCulture, "{0}.{1}", new object[]
-				{
-					VersionInfo.BuildNumber,
-					"21"
-				});
+				return string.Format(CultureInfo.InvariantCulture, "{0}.{1}", BuildNumber, Build);
 			}
 		}
 		public static bool IsDeveloperBuild
 		{
 			get
 			{
-				// Compares literal copies of Build and DeveloperBuildRevision, so this is always
-				// false until those literals are edited.
-				return "21".Equals("65534");
+				return Build.Equals(DeveloperBuildRevision);
 			}
 		}
 		public static string Version
 		{
 			get
 			{
-				return VersionInfo.BuildNumber;
+				return BuildNumber;
 			}
 		}
 	}
