@@ -115,9 +115,7 @@ namespace Tobii.Cx.TecSDK2Proxy
             }
             get 
             { 
-                var currentClient = Tobii.TecSDK.Client.Settings.CurrentClient;
-                var clientSettings = currentClient.GetSettings();
-                return clientSettings.PubliclyVisible;
+                return Tobii.TecSDK.Client.Settings.CurrentClient.GetSettings().PubliclyVisible;
             }
         }
     }
