@@ -25,7 +25,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
         {
             // The capacity is only a starting size; the loop below bounds how many batteries are
             // read, so batteries past MaxSystemBatteryCount are never listed.
-            var d = new List<BatteryDevice>(MaxSystemBatteryCount);
+            var batteries = new List<BatteryDevice>(MaxSystemBatteryCount);
 
             IntPtr deviceList = GetDeviceHandle();
 
@@ -72,7 +72,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
                                     SerialNumber = serialNumber
                                 };
 
-                                d.Add(batteryDevice);
+                                batteries.Add(batteryDevice);
                             }
                             else
                             {
@@ -96,7 +96,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
 
             // An empty list means no battery interface could be read, whether none exist or the
             // enumeration handle could not be opened.
-            return d;
+            return batteries;
         }
 
         /// <summary>
@@ -105,35 +105,35 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
         /// </summary>
         public static BatteryDeviceInformation GetBatteryInformation(string devicePath, uint batteryTag)
         {
-            var d = new BatteryDeviceInformation();
+            var information = new BatteryDeviceInformation();
 
             IntPtr batterDeviceHandle = GetBatteryHandle(devicePath);
             if (batterDeviceHandle == Win32Defs.INVALID_HANDLE_VALUE)
             {
-                return d;
+                return information;
             }
             var batteryInfo = new SetupApi.BATTERY_INFORMATION();
             // InformationLevel is left at its default value here, which selects the general
             // information record rather than a string field.
-            var p = new SetupApi.BATTERY_QUERY_INFORMATION { BatteryTag = batteryTag };
+            var batteryQueryInfo = new SetupApi.BATTERY_QUERY_INFORMATION { BatteryTag = batteryTag };
             uint requiredLength;
 
-            if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref p, (uint)Marshal.SizeOf(p), ref batteryInfo, (uint)Marshal.SizeOf(batteryInfo), out requiredLength, IntPtr.Zero))
+            if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref batteryQueryInfo, (uint)Marshal.SizeOf(batteryQueryInfo), ref batteryInfo, (uint)Marshal.SizeOf(batteryInfo), out requiredLength, IntPtr.Zero))
             {
-                d.IsSystemBattery = BatteryDevicePropertyParser.ParseCapabilities(batteryInfo.Capabilities);
-                d.Chemistry = BatteryDevicePropertyParser.ParseChemistry(batteryInfo.Chemistry);
-                d.CriticalBias = BatteryDevicePropertyParser.ParseCriticalBias(batteryInfo.CriticalBias);
-                d.CycleCount = BatteryDevicePropertyParser.ParseCycleCount(batteryInfo.CycleCount);
-                d.DefaultAlert1 = BatteryDevicePropertyParser.ParseDefaultAlert(batteryInfo.DefaultAlert1);
-                d.DefaultAlert2 = BatteryDevicePropertyParser.ParseDefaultAlert(batteryInfo.DefaultAlert2);
-                d.DesignedCapacity = BatteryDevicePropertyParser.ParseDesignedCapacity(batteryInfo.DesignedCapacity);
-                d.FullChargedCapacity = BatteryDevicePropertyParser.ParseFullChargedCapacity(batteryInfo.FullChargedCapacity);
-                d.IsRechargeable = BatteryDevicePropertyParser.ParseTechnology(batteryInfo.Technology);
+                information.IsSystemBattery = BatteryDevicePropertyParser.ParseCapabilities(batteryInfo.Capabilities);
+                information.Chemistry = BatteryDevicePropertyParser.ParseChemistry(batteryInfo.Chemistry);
+                information.CriticalBias = BatteryDevicePropertyParser.ParseCriticalBias(batteryInfo.CriticalBias);
+                information.CycleCount = BatteryDevicePropertyParser.ParseCycleCount(batteryInfo.CycleCount);
+                information.DefaultAlert1 = BatteryDevicePropertyParser.ParseDefaultAlert(batteryInfo.DefaultAlert1);
+                information.DefaultAlert2 = BatteryDevicePropertyParser.ParseDefaultAlert(batteryInfo.DefaultAlert2);
+                information.DesignedCapacity = BatteryDevicePropertyParser.ParseDesignedCapacity(batteryInfo.DesignedCapacity);
+                information.FullChargedCapacity = BatteryDevicePropertyParser.ParseFullChargedCapacity(batteryInfo.FullChargedCapacity);
+                information.IsRechargeable = BatteryDevicePropertyParser.ParseTechnology(batteryInfo.Technology);
             }
 
             Kernel.CloseHandle(batterDeviceHandle);
 
-            return d;
+            return information;
         }
 
         /// <summary>
@@ -146,15 +146,15 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
             {
                 return "NA";
             }
-            var p = new SetupApi.BATTERY_QUERY_INFORMATION { BatteryTag = batteryTag };
-            p.InformationLevel = SetupApi.BatteryInformationLevel.BatterySerialNumber;
+            var batteryQueryInfo = new SetupApi.BATTERY_QUERY_INFORMATION { BatteryTag = batteryTag };
+            batteryQueryInfo.InformationLevel = SetupApi.BatteryInformationLevel.BatterySerialNumber;
 
             // The 256 passed to the call below is the output size in bytes, which must not exceed
             // what this builder can hold.
             var text = new StringBuilder(256);
             uint requiredLength;
             string result = "NA";
-            if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref p, (uint)Marshal.SizeOf(p), text, 256, out requiredLength, IntPtr.Zero))
+            if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref batteryQueryInfo, (uint)Marshal.SizeOf(batteryQueryInfo), text, 256, out requiredLength, IntPtr.Zero))
             {
                 result = BatteryDevicePropertyParser.ParseSerialNumber(text);
             }
@@ -170,7 +170,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
         public static BatteryDeviceStatus GetBatteryStatus(string devicePath, uint batteryTag)
         {
             IntPtr batterDeviceHandle = GetBatteryHandle(devicePath);
-            var p = new BatteryDeviceStatus();
+            var status = new BatteryDeviceStatus();
 
             // The wait status carries only the tag; its other fields stay zero so the query
             // returns the current state at once.
@@ -180,15 +180,15 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
 
             if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_STATUS, ref batteryWaitStatus, (uint)Marshal.SizeOf(batteryWaitStatus), ref batteryStatus, (uint)Marshal.SizeOf(batteryStatus), out requiredLength, IntPtr.Zero))
             {
-                p.Capacity = BatteryDevicePropertyParser.ParseCapacity(batteryStatus.Capacity);
-                p.PowerState = BatteryDevicePropertyParser.ParsePowerState(batteryStatus.PowerState);
-                p.Rate = BatteryDevicePropertyParser.ParseRate(batteryStatus.Rate);
-                p.Voltage = BatteryDevicePropertyParser.ParseVoltage(batteryStatus.Voltage);
+                status.Capacity = BatteryDevicePropertyParser.ParseCapacity(batteryStatus.Capacity);
+                status.PowerState = BatteryDevicePropertyParser.ParsePowerState(batteryStatus.PowerState);
+                status.Rate = BatteryDevicePropertyParser.ParseRate(batteryStatus.Rate);
+                status.Voltage = BatteryDevicePropertyParser.ParseVoltage(batteryStatus.Voltage);
             }
 
             Kernel.CloseHandle(batterDeviceHandle);
 
-            return p;
+            return status;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
             IntPtr batterDeviceHandle = GetBatteryHandle(devicePath);
 
             var uniqueId = new StringBuilder(256);
-            string d = string.Empty;
+            string result = string.Empty;
             var batteryQueryInfo = new SetupApi.BATTERY_QUERY_INFORMATION
             {
                 InformationLevel = SetupApi.BatteryInformationLevel.BatteryUniqueID,
@@ -227,11 +227,11 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
             if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref batteryQueryInfo, (uint)Marshal.SizeOf(batteryQueryInfo), uniqueId, (uint)256, out requiredLength, IntPtr.Zero))
             {
                 //Convert to string...
-                d = uniqueId.ToString();
+                result = uniqueId.ToString();
             }
 
             Kernel.CloseHandle(batterDeviceHandle);
-            return d;
+            return result;
         }
 
         private static IntPtr GetDeviceHandle()
