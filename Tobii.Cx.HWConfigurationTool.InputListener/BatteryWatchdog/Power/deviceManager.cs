@@ -224,7 +224,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
             
             uint requiredLength;
 
-            if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref batteryQueryInfo, (uint)Marshal.SizeOf(batteryQueryInfo), uniqueId, (uint)256, out requiredLength, IntPtr.Zero))
+            if (Kernel.DeviceIoControl(batterDeviceHandle, Kernel.IOCTL_BATTERY_QUERY_INFORMATION, ref batteryQueryInfo, (uint)Marshal.SizeOf(batteryQueryInfo), uniqueId, 256, out requiredLength, IntPtr.Zero))
             {
                 //Convert to string...
                 result = uniqueId.ToString();
@@ -238,16 +238,14 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Power
         {
             // Only present devices that expose a battery interface are listed, so removed
             // batteries are left out.
-            IntPtr d = SetupApi.SetupDiGetClassDevs(ref SetupApi.GUID_DEVCLASS_BATTERY, 0, IntPtr.Zero, SetupApi.DIGCF_PRESENT | SetupApi.DIGCF_DEVICEINTERFACE);
-            return d;
+            return SetupApi.SetupDiGetClassDevs(ref SetupApi.GUID_DEVCLASS_BATTERY, 0, IntPtr.Zero, SetupApi.DIGCF_PRESENT | SetupApi.DIGCF_DEVICEINTERFACE);
         }
 
         private static IntPtr GetBatteryHandle(string devicePath)
         {
             // Read and write access are both requested because the battery IOCTLs are sent over
             // this handle; shared access lets other readers keep the device open.
-            IntPtr d = Kernel.CreateFile(devicePath, Kernel.EFileAccess.GenericRead | Kernel.EFileAccess.GenericWrite, Kernel.EFileShare.Read | Kernel.EFileShare.Write, IntPtr.Zero, Kernel.ECreationDisposition.OpenExisting, Kernel.EFileAttributes.Normal, IntPtr.Zero);
-            return d;
+            return Kernel.CreateFile(devicePath, Kernel.EFileAccess.GenericRead | Kernel.EFileAccess.GenericWrite, Kernel.EFileShare.Read | Kernel.EFileShare.Write, IntPtr.Zero, Kernel.ECreationDisposition.OpenExisting, Kernel.EFileAttributes.Normal, IntPtr.Zero);
         }
     }
 }
