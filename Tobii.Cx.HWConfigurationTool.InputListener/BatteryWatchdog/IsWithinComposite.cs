@@ -1,17 +1,17 @@
 using System;
 namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog {
     public class IsWithinComposite {
-        private readonly int _x;
-        private readonly int _y;
+        private readonly int _value;
+        private readonly int _tolerance;
 
-        public IsWithinComposite(int x, int y) {
-            _x = x;
-            _y = y;
+        public IsWithinComposite(int value, int tolerance) {
+            _value = value;
+            _tolerance = tolerance;
         }
 
-        public bool Of(int z) {
-            // Strict bound: with _x 100 and _y 5, 105 fails and 104 passes.
-            return Math.Abs(z - _x) < _y;
+        public bool Of(int candidate) {
+            // Strict bound: with _value 100 and _tolerance 5, 105 fails and 104 passes.
+            return Math.Abs(candidate - _value) < _tolerance;
         }
     }
 }
