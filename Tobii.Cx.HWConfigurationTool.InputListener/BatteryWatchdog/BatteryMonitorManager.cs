@@ -153,7 +153,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog
             DummyDeviceManager.AddDummyBatteryStatusProvider(batteryUniqueId, statusProvider, fullyChargedCapacity);
         }
 
-        public void RemoveAddDummyBatteryStatusProvider(string batteryUniqueId)
+        public void RemoveDummyBatteryStatusProvider(string batteryUniqueId)
         {
             DummyDeviceManager.RemoveDummyBattery(batteryUniqueId);
         }
