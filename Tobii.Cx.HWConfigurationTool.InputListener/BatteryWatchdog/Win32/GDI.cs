@@ -1,7 +1,7 @@
 namespace Tobii.Cx.HWConfigurationTool.InputListener.BatteryWatchdog.Win32
 {
     /// <summary>
-    /// GDI constant holder, not used by the battery code shown.
+    /// GDI constant holder; the battery code does not use it.
     /// </summary>
     public abstract class GDI
     {
