@@ -512,8 +512,8 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener
 
                 // Start a task to render the notification window
                 // Don't allow the task to choose the thread to run on, preform on the UI thread
-                var t = new Task(notifyUserAction);
-                t.Start(_uiScheduler);
+                var notifyUserTask = new Task(notifyUserAction);
+                notifyUserTask.Start(_uiScheduler);
                 
                 // Change the timer to fire after 40 seconds
                 if (_batteryFaultedNotificationTimer != null)
