@@ -308,9 +308,9 @@ namespace Tobii.Cx.Service
         /// <returns>The parameters</returns>
         public LcdBacklightLevelParameters ReadLcdBacklightLevelParameters(LcdBacklightLevel level)
         {
-            string strValues = ReadFromRegistry(LcdBacklightLevelParametersValueName + (int)level);
+            string values = ReadFromRegistry(LcdBacklightLevelParametersValueName + (int)level);
 
-            return GetParametersStruct(level, strValues);
+            return GetParametersStruct(level, values);
         }
 
         /// <summary>

@@ -370,8 +370,8 @@ namespace Tobii.Cx.Service
 
                 // Every event kind is also forwarded to API clients, so those events have two
                 // handlers each.
-                foreach (PowerBoardEvent pbe in Enum.GetValues(typeof(PowerBoardEvent)))
-                    PowerBoardProxy.Subscribe<PowerBoardEventArgs>(pbe, CxPowerBoardApi.OnTransmittEvents);
+                foreach (PowerBoardEvent boardEvent in Enum.GetValues(typeof(PowerBoardEvent)))
+                    PowerBoardProxy.Subscribe<PowerBoardEventArgs>(boardEvent, CxPowerBoardApi.OnTransmittEvents);
             }
         }
         private static void UnSubscribeToPowerBoardEvents()

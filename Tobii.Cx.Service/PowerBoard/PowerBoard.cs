@@ -224,16 +224,16 @@ namespace Tobii.Cx.Service.PowerBoard
         /// </summary>
         public void RefreshAllSettings(bool fromEEProm)
         {
-            var s = new List<PowerBoardSetting>();
+            var settings = new List<PowerBoardSetting>();
             foreach (PowerBoardSetting setting in Enum.GetValues(typeof (PowerBoardSetting)))
             {
                 if (!_excluded.ContainsKey(setting))
                 {
-                    s.Add(setting);
+                    settings.Add(setting);
                 }
             }
 
-            RefreshSettings(fromEEProm, s);
+            RefreshSettings(fromEEProm, settings);
         }
 
         public void RefreshSettings(bool fromEEProm, IList<PowerBoardSetting> settings)

@@ -23,7 +23,7 @@ namespace Tobii.Cx.Service.PowerBoard
 		private const string RegistrySubKey = @"Software\Tobii\C-Series\Safety";
 
 		private const string MountedModeAllowValueName = "MountedModeAllow";
-		private const string MountedModeAllowValueNameDate = "MountedModeAllowDate";
+		private const string MountedModeAllowDateValueName = "MountedModeAllowDate";
 
 		private const string SpeakerOperationAllowValueName = "SpeakerOperationAllow";
 		private const string SpeakerOperationAllowDateValueName = "SpeakerOperationAllowDate";
@@ -214,7 +214,7 @@ namespace Tobii.Cx.Service.PowerBoard
 						// Store the time for when we allowed this by consent.
 						if (allow)
 						{
-							currentUserKey.SetValue(MountedModeAllowValueNameDate, DateTime.Now);
+							currentUserKey.SetValue(MountedModeAllowDateValueName, DateTime.Now);
 						}
 					}
 					currentUserKey.Close();
@@ -326,13 +326,13 @@ namespace Tobii.Cx.Service.PowerBoard
 		{
 			string username = String.Empty;
 
-			ManagementObjectCollection mo;
+			ManagementObjectCollection computerSystems;
 			
 			try
 			{
-				var query = new ManagementObjectSearcher( "select * from Win32_ComputerSystem" );
-				mo = query.Get();
-				query.Dispose();
+				var searcher = new ManagementObjectSearcher( "select * from Win32_ComputerSystem" );
+				computerSystems = searcher.Get();
+				searcher.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -344,11 +344,11 @@ namespace Tobii.Cx.Service.PowerBoard
 			{
 				// Takes the first reported user who is not ignored. An ignored user resets the
 				// name to empty, so the result is empty if all are ignored.
-				foreach (ManagementObject mobject in mo)
+				foreach (ManagementObject computerSystem in computerSystems)
 				{
-					if ( mobject["username"] != null )
+					if ( computerSystem["username"] != null )
 					{
-						username = ParseUsername( mobject["username"].ToString() );
+						username = ParseUsername( computerSystem["username"].ToString() );
 						if (!IgnoreUsers.ContainsKey(username.ToUpper()))
 						{
 							// We found one that was not in the ignore list.
@@ -366,7 +366,7 @@ namespace Tobii.Cx.Service.PowerBoard
 			}
 			finally
 			{
-				mo.Dispose();
+				computerSystems.Dispose();
 			}
 			
 			return username;
@@ -376,17 +376,17 @@ namespace Tobii.Cx.Service.PowerBoard
 		{
 			if (username == null) throw new ArgumentNullException("username");
 
-			string username2 = username;
+			string result = username;
 
 			// Extract the username part
-			var index = username2.IndexOf("\\");
+			var index = result.IndexOf("\\");
 			// Strips a "DOMAIN\" prefix, so "PC\anna" becomes "anna". A name ending in a backslash
 			// is returned unchanged.
-			if (index > -1 && username2.Length > index+1)
+			if (index > -1 && result.Length > index+1)
 			{
-				username2 = username2.Substring(index+1, username2.Length-index-1);
+				result = result.Substring(index+1, result.Length-index-1);
 			}
-			return username2;
+			return result;
 		}
 
 		private static string GetSystemUser()

@@ -322,8 +322,8 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
                     // Empty RX buffer before sending new command
                     while (_port.DataAvailable)
                     {
-                        PortCommand fluf = new PortCommand();
-                        fluf.Response = _port.Read();
+                        PortCommand unexpected = new PortCommand();
+                        unexpected.Response = _port.Read();
                         Log.Warn("Unknown response in CommandResponseThread");
                     }
 
