@@ -1,5 +1,6 @@
 using System;
 using Tobii.Cx.Common;
+using Tobii.Cx.Common.Constants;
 using Tobii.Cx.Common.Events;
 using Tobii.Cx.Service.PowerBoard;
 
@@ -39,14 +40,14 @@ namespace Tobii.Cx.Service
         {
             if (_numberOfRetries < MaximumNumberOfRetries && args.Success && args is ExternalPowerEventArgs)
             {
-                if (((ExternalPowerEventArgs) args).Value == 0)
+                if (((ExternalPowerEventArgs) args).Value == (int) ConfigurationConstants.ExternalPowerMode.Off)
                 {
                     Log.Warn("External power was off, attempting to restore auto mode.");
-                    _powerBoardProxy.SetExternalPowerEnabled(2);
+                    _powerBoardProxy.SetExternalPowerEnabled((short) ConfigurationConstants.ExternalPowerMode.Auto);
                     _powerBoardProxy.StoreSettings();
                     _numberOfRetries++;
                 }
-                else if (_numberOfRetries > 0 && ((ExternalPowerEventArgs) args).Value == 2)
+                else if (_numberOfRetries > 0 && ((ExternalPowerEventArgs) args).Value == (int) ConfigurationConstants.ExternalPowerMode.Auto)
                 {
                     Log.Info("External power is now restored to auto mode.");
                 }

@@ -111,7 +111,7 @@ namespace Tobii.Cx.Service.PowerBoard
 		private void FetchInitialUsernameTimerElapsed(object sender)
 		{
 			// Stop the timer, we will start it again if we didn't find the name.
-			_fetchInitialUsernameTimer.Change(-1, -1);
+			_fetchInitialUsernameTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
 			// We don't want to overwrite if there is one available.
 			if (String.IsNullOrEmpty(CurrentUser))

@@ -40,8 +40,8 @@ namespace Tobii.Cx.Service.Temperature
 
         public void Stop()
         {
-            // -1 is Timeout.Infinite, so the timer stays alive but stops firing.
-            _updateBoardTemperatureTimer.Change(-1, -1);
+            // The timer stays alive but stops firing.
+            _updateBoardTemperatureTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         private void SubscribeToPowerBoardEvents()
@@ -87,7 +87,7 @@ namespace Tobii.Cx.Service.Temperature
         {
             if (args.Success && args is IntEventArgs)
             {
-                _mountedModeAllow = ((IntEventArgs)args).Value == 281983;
+                _mountedModeAllow = ((IntEventArgs)args).Value == PowerBoardSafetySettings.MountedModeAllowValue;
             }
         }
 

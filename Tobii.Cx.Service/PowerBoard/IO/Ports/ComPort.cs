@@ -374,7 +374,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         {
             get
             {
-                _checksumLock.AcquireReaderLock(-1);
+                _checksumLock.AcquireReaderLock(Timeout.Infinite);
                 try
                 {
                     return _checksumEnabled;
@@ -393,7 +393,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
                     return; // Not possible to change if port is open
                 }
 
-                _checksumLock.AcquireWriterLock(-1);
+                _checksumLock.AcquireWriterLock(Timeout.Infinite);
                 try
                 {
                     _checksumEnabled = value;

@@ -47,7 +47,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         {
             get
             {
-                _timeoutLock.AcquireReaderLock(-1);
+                _timeoutLock.AcquireReaderLock(Timeout.Infinite);
                 try
                 {
                     return _responseTmoSec;
@@ -59,7 +59,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
             }
             set
             {
-                _timeoutLock.AcquireWriterLock(-1);
+                _timeoutLock.AcquireWriterLock(Timeout.Infinite);
                 try
                 {
                     _responseTmoSec = value;
