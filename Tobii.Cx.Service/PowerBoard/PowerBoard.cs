@@ -167,7 +167,7 @@ namespace Tobii.Cx.Service.PowerBoard
             _pool.Clear();
         }
 
-        #region Command", " events
+        #region Commands and events
 
         internal IPowerBoardCommand CreateCommandFor(PowerBoardSetting setting)
         {

@@ -175,7 +175,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
                 {
                     // Settings go to the provider only while the port is closed, so changes made
                     // while open apply on the next Open.
-                    _port.PortName = this._portName;
+                    _port.PortName = _portName;
                     _port.BaudRate = _baudrate;
                     _port.Parity = _parity;
                     _port.DataBits = _dataBits;

@@ -6,7 +6,7 @@ using Tobii.Cx.Common;
 namespace Tobii.Cx.Service.PowerBoard.IO.Ports
 {
     /// <summary>
-    /// Power Board implementation of the IBoardPort interface.
+    /// Power Board implementation of the IPowerBoardPort interface.
     /// </summary>
     internal class PowerBoardPort : IPowerBoardPort
     {
@@ -113,7 +113,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         }
 
         //
-        // IBoardPort#IDisposable implementation
+        // IPowerBoardPort#IDisposable implementation
         //
         public void Dispose()
         {
@@ -181,7 +181,7 @@ namespace Tobii.Cx.Service.PowerBoard.IO.Ports
         // IPortProtocol implementation
         //
 
-        #region IBoardPort implementation
+        #region IPowerBoardPort implementation
 
         public void Open()
         {
