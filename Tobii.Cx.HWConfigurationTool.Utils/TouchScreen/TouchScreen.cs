@@ -11,7 +11,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
     /// </summary>
     public sealed class TouchScreen : IDisposable
     {
-        EventHandler<TouchScreenEventArgs> _operationComplete;
+        public event EventHandler<TouchScreenEventArgs> OperationCompleted;
         private IntPtr _hDevice = IntPtr.Zero;
         private readonly TouchProxy _proxy;
         /// <summary>
@@ -100,35 +100,6 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
             }
         }
 
-        public event EventHandler<TouchScreenEventArgs> OperationCompleted
-        {
-            // A lock-free add. Combine is retried until CompareExchange sees no concurrent change
-            // to the handler list.
-            add
-            {
-                EventHandler<TouchScreenEventArgs> previous;
-                EventHandler<TouchScreenEventArgs> current = _operationComplete;
-                do
-                {
-                    previous = current;
-                    var updated = (EventHandler<TouchScreenEventArgs>)Delegate.Combine(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref _operationComplete, updated, previous);
-                } while (current != previous);
-            }
-            // A lock-free remove that uses the same compare-and-retry loop as add.
-            remove
-            {
-                EventHandler<TouchScreenEventArgs> previous;
-                EventHandler<TouchScreenEventArgs> current = _operationComplete;
-                do
-                {
-                    previous = current;
-                    var updated = (EventHandler<TouchScreenEventArgs>)Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref _operationComplete, updated, previous);
-                } while (current != previous);
-            }
-        }
-
         public void Dispose()
         {
             CleanUp();
@@ -180,7 +151,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
                 var eventArgs = new TouchScreenEventArgs(wParam.ToInt32(), mapData.HWnd, mapData.HFile, mapData.MapType, mapData.MapStatus);
                 // The device thread is stopped before subscribers are notified.
                 _proxy.StopDeviceThread(_hDevice);
-                EventHelper.Fire(_operationComplete, this, eventArgs);
+                EventHelper.Fire(OperationCompleted, this, eventArgs);
             }
             return true;
         }
