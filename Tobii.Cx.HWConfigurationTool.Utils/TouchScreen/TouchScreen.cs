@@ -17,7 +17,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
         /// <summary>
         /// Starts as true and is cleared only by the constructor when no usable provider is found.
         /// </summary>
-        private readonly bool _touchKitInstalled = true;
+        private readonly bool _touchInstalled = true;
         private TouchProxy.MapCallbackRoutine _mapCallbackRoutineDelegate;
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
             if (_proxy == null)
             {
                 Log.Error("No supported touch provider installed");
-                _touchKitInstalled = false;
+                _touchInstalled = false;
                 return;
             }
 
@@ -45,7 +45,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
             catch (Exception e)
             {
                 Log.Error("TouchKit drivers not installed or wrong drivers installed.", e);
-                _touchKitInstalled = false;
+                _touchInstalled = false;
                 return;
             }
             if (deviceCount == 0)
@@ -62,7 +62,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
 
         public bool TouchInstalled
         {
-            get { return _touchKitInstalled; }
+            get { return _touchInstalled; }
         }
 
         public void StartCalibration(System.Runtime.InteropServices.HandleRef hParentWnd)
@@ -76,7 +76,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
         /// </summary>
         private void StartCalibration(IntPtr hParentWnd)
         {
-            if (_hDevice != IntPtr.Zero && _touchKitInstalled)
+            if (_hDevice != IntPtr.Zero && _touchInstalled)
             {
                 _proxy.StartDeviceThread(_hDevice);
                 _proxy.DoCalibration(_hDevice, hParentWnd, IntPtr.Zero, MapCallbackRoutineDelegate);
@@ -130,7 +130,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
 
         private bool EnumDeviceCallback(IntPtr pContext, string symbolicName, int type)
         {
-            if (_hDevice == IntPtr.Zero && _touchKitInstalled)
+            if (_hDevice == IntPtr.Zero && _touchInstalled)
             {
                 _hDevice = _proxy.CreateDevice(symbolicName);
                 if (_hDevice == IntPtr.Zero)
@@ -143,7 +143,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
 
         private bool MapCallback(IntPtr pContext, IntPtr wParam, IntPtr lParam)
         {
-            if (_touchKitInstalled)
+            if (_touchInstalled)
             {
                 // lParam must point to a native MapResult. wParam carries the EEPROM verify
                 // result, where 1 means verified.
