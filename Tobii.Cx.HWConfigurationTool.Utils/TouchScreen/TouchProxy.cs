@@ -42,10 +42,10 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
         public delegate bool XTouchEnumCallbackProc(IntPtr pContext, string symbolicName, int type);
         public abstract bool CloseDevice(IntPtr hFile);
         public abstract IntPtr CreateDevice(string symbolicName);
-        public abstract int EnumerateTouchInstance(IntPtr hWnd, IntPtr pContext, TouchProxy.XTouchEnumCallbackProc cb);
+        public abstract int EnumerateTouchInstance(IntPtr hWnd, IntPtr pContext, XTouchEnumCallbackProc cb);
 
         public delegate bool MapCallbackRoutine(IntPtr pContext, IntPtr wParam, IntPtr lParam);
-        public abstract bool DoCalibration(IntPtr hFile, IntPtr hParentWnd, IntPtr pContext, TouchProxy.MapCallbackRoutine cb);
+        public abstract bool DoCalibration(IntPtr hFile, IntPtr hParentWnd, IntPtr pContext, MapCallbackRoutine cb);
 
         public abstract bool GetMouseMode(IntPtr hFile, ref MouseMode mouseMode);
         public abstract void SetMouseMode(IntPtr hFile, MouseMode mouseMode);

@@ -65,7 +65,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
             get { return _touchInstalled; }
         }
 
-        public void StartCalibration(System.Runtime.InteropServices.HandleRef hParentWnd)
+        public void StartCalibration(HandleRef hParentWnd)
         {
             StartCalibration(hParentWnd.Handle);
         }
@@ -196,7 +196,7 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
         internal TouchScreenEventArgs(int eepromVerify, IntPtr hWnd, IntPtr hDevice, int mapType, int mapStatus)
         {
             // Only exactly 1 counts as verified. Any other value gives false.
-            _eepromVerify = eepromVerify == 1 ? true : false;
+            _eepromVerify = eepromVerify == 1;
             _hWnd = hWnd;
             _hDevice = hDevice;
             _mapType = TranslateMapData<OperationMapType>(mapType);
