@@ -95,11 +95,11 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TecSDK
                     // e.Name is a full display name such as "Tobii.TecSDK.Core, Version=...,
                     // Culture=...". The part before the first comma is the simple name used as the
                     // key.
-                    var assemblyName = e.Name.Split(',');
+                    var nameParts = e.Name.Split(',');
 
-                    if (!string.IsNullOrEmpty(assemblyName[0]) && Assemblies.ContainsKey(assemblyName[0]))
+                    if (!string.IsNullOrEmpty(nameParts[0]) && Assemblies.ContainsKey(nameParts[0]))
                     {
-                        return Assemblies[assemblyName[0]];
+                        return Assemblies[nameParts[0]];
                     }
 
                     return null;

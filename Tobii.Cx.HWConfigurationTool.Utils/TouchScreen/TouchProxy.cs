@@ -188,11 +188,11 @@ namespace Tobii.Cx.HWConfigurationTool.Utils.TouchScreen
         public static TouchProxy CreateProxy()
         {
             var path = string.Empty;
-            foreach (var path1 in Paths)
+            foreach (var candidate in Paths)
             {
-                if (Directory.Exists(path1))
+                if (Directory.Exists(candidate))
                 {
-                    path = path1;
+                    path = candidate;
                     break;
                 }
             }
