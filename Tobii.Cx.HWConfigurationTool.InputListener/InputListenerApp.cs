@@ -115,7 +115,7 @@ namespace Tobii.Cx.HWConfigurationTool.InputListener
                     _connectionWatchdog.PerformEyeTrackerRestart();
                 }
             }
-            else if (e.Value.Msg == MessageUtils.WmQueryendsession)
+            else if (e.Value.Msg == MessageUtils.WM_QUERYENDSESSION)
             {
                 // system is going for restart
                 Log.Info("Computer is shutting down or restarting...");

@@ -10,7 +10,6 @@ namespace Tobii.Cx.HWConfigurationTool.Utils
         /// Sent to every window when the session ends (shutdown, restart or log off).
         /// </summary>
         public const int WM_QUERYENDSESSION = 0x0011;
-        public const int WmQueryendsession = WM_QUERYENDSESSION;
 
         /// <summary>
         /// The message id registered for messageName, the same in every process.
