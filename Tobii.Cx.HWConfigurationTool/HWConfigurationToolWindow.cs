@@ -309,8 +309,7 @@ namespace Tobii.Cx.HWConfigurationTool
             stream.Seek(0, SeekOrigin.Begin);
 
             // Read from this stream with WPF.
-            var converter = BitmapFrame.Create(stream);
-            this.Icon = converter;
+            this.Icon = BitmapFrame.Create(stream);
         }
 
         /// <summary>

@@ -14,8 +14,7 @@ namespace Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Backlight
         {
             get
             {
-                var sett = CxApi.Instance.LcdBacklightLevel;
-                return (int)sett;
+                return (int)CxApi.Instance.LcdBacklightLevel;
             }
             set
             {
