@@ -58,7 +58,7 @@ namespace Tobii.Cx.HWConfigurationTool
                         var showSafetyPageOnStartupSetting = MiscUtils.SafetyShowPageOnStartup;
                         // Only a "safetyPagePopup" launch with the setting turned off skips the
                         // window; any other argument, or the setting on, opens it.
-                        if (commandLine != "safetyPagePopup" || showSafetyPageOnStartupSetting == true)
+                        if (commandLine != HWConfigurationToolWindow.SafetyStartupCommand || showSafetyPageOnStartupSetting == true)
                         {
                             ShowWindow(string.Empty);
                         }

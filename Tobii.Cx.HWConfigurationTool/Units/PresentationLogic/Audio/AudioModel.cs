@@ -81,9 +81,8 @@ namespace Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.Audio
             get
             {
                 // Speaker operation counts as allowed only when the device holds exactly this
-                // value, the same as SafetyModel.SpeakerOperationAllowValue; any other number,
-                // including 0, means not allowed.
-                return CxApi.Instance.SpeakerOperationAllow == 378458;
+                // value; any other number, including 0, means not allowed.
+                return CxApi.Instance.SpeakerOperationAllow == Safety.SafetyModel.SpeakerOperationAllowValue;
             }
         }
 

@@ -27,9 +27,8 @@ namespace Tobii.Cx.HWConfigurationTool.Units.PresentationLogic.DeviceMode
         {
             get
             {
-                // Mounted mode counts as allowed only for this exact value, the same as
-                // SafetyModel.MountedModeAllowValue.
-                return CxApi.Instance.MountedModeAllow == 281983;
+                // Mounted mode counts as allowed only for this exact value.
+                return CxApi.Instance.MountedModeAllow == Safety.SafetyModel.MountedModeAllowValue;
             }
         }
 
