@@ -32,7 +32,7 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.DeviceMode
             // confirms the state before acting.
             if (_checkDeviceModePortable.IsChecked == true)
             {
-                var answerIsFalse = false;
+                var userCancelled = false;
                 var limit = _model.ShutdownTemperatureLimitPortable;
                 var chassisTemperature = _model.ChassisTemperature;
                 // Warns only when both readings are positive and the chassis is at or above the
@@ -43,7 +43,7 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.DeviceMode
                     // With no host window, no prompt is shown and Portable is applied.
                     if (window != null)
                     {
-                        answerIsFalse = MessageBox.Show(window,
+                        userCancelled = MessageBox.Show(window,
                                                        LocalizedResourceManager.GetTranslation("DeviceMode_TooHotForPortableWarning"), 
                                                        LocalizedResourceManager.GetTranslation("DeviceMode_TooHotForPortableCaption"), 
                                                        MessageBoxButton.OKCancel,
@@ -51,7 +51,7 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.DeviceMode
                     }
 
                 }
-                if (answerIsFalse)
+                if (userCancelled)
                 {
                     // On Cancel, Mounted is checked again in the UI. That fires the Mounted
                     // handler, which writes Mounted to the model; this is a no-op when the device
