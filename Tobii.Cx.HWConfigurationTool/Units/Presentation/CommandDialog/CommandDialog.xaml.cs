@@ -55,16 +55,8 @@ namespace Tobii.Cx.HWConfigurationTool.Units.Presentation.CommandDialog
 
         #region Events
 
-        #region Events
-
-        #region Public Events
-
         /// <summary>Event raised when a property has been changed.</summary>
         public event PropertyChangedEventHandler PropertyChanged;
-
-        #endregion
-
-        #endregion
 
         #endregion
 
